@@ -6,7 +6,7 @@ using System.Data.Common;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using Logging;
+using TORVODEX.Logging;
 using System.Text.RegularExpressions;
 
 namespace DataBase
@@ -120,7 +120,7 @@ namespace DataBase
             // This replaces the logging mask rather than adding to it. Each call also adds another
             // file child to the logger.
             dbqtLogType = Type;
-            lComposite.AddChild("File", Path, LogBucket.Info);
+            lComposite.AddChild("File", Path, LogBucket.LogInfo);
         }
 
         /// <summary>
@@ -790,7 +790,7 @@ namespace DataBase
                         sbLoggerBuffer.Replace(param.ParameterName, "'" + param.Value + "'");
                     }
                 }
-                lComposite.Log(sbLoggerBuffer.ToString(), LogBucket.Info);
+                lComposite.Log(sbLoggerBuffer.ToString(), LogBucket.LogInfo);
             }
         }
 

@@ -26,7 +26,7 @@ namespace DataBase
 		public DBException(string Message, Exception Ex, DBError Error)
 			: base(Message, Ex)
 		{
-
+			dbeError = Error;
 		}
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace DataBase
 		{
             get
             {
-                // The three-argument constructor takes an error type but never stores it, so this
-                // stays Unknown unless a subclass such as DBQueryException assigns it.
+                // Set by the three-argument constructor, or later by a subclass such as
+                // DBQueryException; Unknown otherwise.
                 return dbeError;
             }
 		}

@@ -390,6 +390,7 @@ namespace DataBase
         {
         case "mysqldbtype": param.MySqlDbType = (Yahoo.MySqlDbType)Value; break;
         case "isnullable": param.IsNullable = (bool)Value; break;
+        case "dbdatatype": param.MySqlDbType = GetHelperType( Parameters[Name] ); break;
         // Accepted but deliberately has no effect here.
         case "isunsigned": break;
         }

@@ -64,8 +64,7 @@ namespace DataBase
         /// </summary>
         internal void SetError(DBError Error)
         {
-            // The only setter for the base class error field, because the base constructors do not
-            // store the value they are given.
+            // Sets the base class error field after construction, once the provider error is known.
             dbeError = Error;
         }
 
