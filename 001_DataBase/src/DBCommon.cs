@@ -910,7 +910,7 @@ namespace DataBase
                     // && binds tighter than ||, so the condition is (name match) OR (type match
                     // AND host overlap). Host matching is by substring, so "db1" also matches
                     // "db10".
-                    if (!string.IsNullOrEmpty(cb.Server) && cb.Server == (Server) || cb.Type == (ServerType) && (cb.Host.IndexOf(Config.Host) > -1 || Config.Host.IndexOf(cb.Host) > -1))
+                    if (!string.IsNullOrEmpty(cb.Server) && cb.Server == Config.Server || cb.Type == Config.Type && (cb.Host.IndexOf(Config.Host) > -1 || Config.Host.IndexOf(cb.Host) > -1))
                     {
                         cbBuffer = cb;
                         break;

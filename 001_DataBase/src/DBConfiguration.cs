@@ -76,8 +76,11 @@ namespace DataBase
             }
             catch (XmlException ex)
             {
-                // Only XmlException is wrapped here. A missing file raises an IO exception
-                // instead, which passes through unwrapped despite this message.
+                // A file that is not valid XML and a missing file or folder are both wrapped.
+                throw new DBConnectException("Configuration file not found", ex);
+            }
+            catch (IOException ex)
+            {
                 throw new DBConnectException("Configuration file not found", ex);
             }
 

@@ -164,11 +164,9 @@ namespace DataBase
       // race. For example, if the column holds 41, the column becomes 42 and 42 is returned. This
       // increments the column in every row of the table, so the table is expected to hold a single
       // row.
-      sbCommandBuffer.Append( "UPDATE " + Table +
-        " SET " + Column + " = LAST_INSERT_ID( " + Column + " + 1 )" );
-
-      // The statement is appended to sbCommandBuffer, so it is combined with whatever the buffer
-      // already holds before execution.
+      // The statement replaces whatever the command buffer held before.
+      CommandText = "UPDATE " + Table +
+        " SET " + Column + " = LAST_INSERT_ID( " + Column + " + 1 )";
       ExecuteNonQuery();
 
       return LastAutoID;
