@@ -427,10 +427,9 @@ namespace TORVODEX.Logging
         {
             mWait.WaitOne();
 
-            // This walks the shared static LogList, not InternalLogList. Loggers added by any
-            // CompositeLogger receive the message, but only those whose Level equals the given
-            // bucket exactly.
-            foreach (Logger lg in LogList)
+            // Only this composite's children whose Level equals the given bucket exactly receive
+            // the message.
+            foreach (Logger lg in InternalLogList)
             {
                 if (lg.Level == Level)
                 {
@@ -916,7 +915,7 @@ namespace TORVODEX.Logging
             }
 
             // create the event log
-            eLog = new EventLog(sLogSource, sMachineName, sEventLog);
+            eLog = new EventLog(sEventLog, sMachineName, sLogSource);
         }
 
         /// <summary>
