@@ -74,13 +74,9 @@ namespace DataBase
                 }
                 Doc.Load(Path + "DBConfig.xml");
             }
-            catch (XmlException ex)
+            catch (Exception ex) when (ex is XmlException || ex is IOException)
             {
                 // A file that is not valid XML and a missing file or folder are both wrapped.
-                throw new DBConnectException("Configuration file not found", ex);
-            }
-            catch (IOException ex)
-            {
                 throw new DBConnectException("Configuration file not found", ex);
             }
 
