@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using TORVODEX.Logging;
 using Xunit;
@@ -63,12 +62,17 @@ public class LoggingTests
         Assert.DoesNotContain("skipped", text);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
+    // On a thread of its own, so that no stack slot keeps the logger alive for the collector.
     static void LogAndDrop(SortedList config)
     {
-        EmailLogger mail = new EmailLogger("ops@mail.example", "L3", config, LogBucket.LogInfo);
-        mail.Log("first", LogBucket.LogInfo);
-        mail.Log("second");
+        Thread t = new Thread(() =>
+        {
+            EmailLogger mail = new EmailLogger("ops@mail.example", "L3", config, LogBucket.LogInfo);
+            mail.Log("first", LogBucket.LogInfo);
+            mail.Log("second");
+        });
+        t.Start();
+        t.Join();
     }
 
     [Fact]
