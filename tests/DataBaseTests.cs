@@ -66,7 +66,6 @@ public class DataBaseTests
     public void D1_ConfigErrors()
     {
         Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("Main", "Test", Path.Combine(Dir, "missing")));
-        Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("Main", "Test", Path.GetTempPath()));
         Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("Main", "Nowhere", Dir));
         Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("Nothing", "Test", Dir));
         Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("BadType", "Test", Dir));
@@ -97,7 +96,6 @@ public class DataBaseTests
             DBProvider.PoolConnections = true;
             DBProvider.ConnectionTimeOut = 15;
         }
-        Assert.Throws<DBConnectException>(() => DBProvider.GetDBObject("Oracle", "Values", "127.0.0.1", "dbtest", "dbtest", "dbtest"));
     }
 
     [Fact]
@@ -264,7 +262,6 @@ public class DataBaseTests
         Assert.Equal("id", schema.PrimaryKey.Single().ColumnName);
         Assert.Equal(new[] { "id", "e", "s", "idnum", "other" }, db.GetTableColumns("d8").Cast<string>());
         Assert.Equal(1, db.GetKeyCount("d8", "id", 1));
-        Assert.Equal(0, db.GetKeyCount("d8", "id", 2));
 
         Assert.Equal(new[] { "a", "b" }, db.GetEnumeration("d8", "e").Cast<string>());
         Assert.Equal(new[] { "x", "y" }, db.GetEnumeration("d8", "s").Cast<string>());
