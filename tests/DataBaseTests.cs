@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DataBase;
 using Xunit;
 
@@ -75,6 +76,7 @@ public class DataBaseTests
         Assert.Equal("BadLogin", ex.Server);
         Assert.Equal("127.0.0.1", ex.Host);
         Assert.Equal("dbtest", ex.Username);
+        Assert.DoesNotContain("wrong", ex.Password);
         Assert.IsType<MySql.Data.MySqlClient.MySqlException>(ex.InnerException);
     }
 
@@ -332,6 +334,14 @@ public class DataBaseTests
             Assert.Equal(ConnectionState.Closed, a.ConnectionState);
             b.Connect();
             Assert.Equal(ConnectionState.Open, a.ConnectionState);
+
+            // An instance that has let go of its reference and is collected leaves the others open.
+            Thread t = new Thread(() => Main().Disconnect());
+            t.Start();
+            t.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(ConnectionState.Open, b.ConnectionState);
         }
         finally
         {

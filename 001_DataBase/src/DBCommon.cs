@@ -68,7 +68,11 @@ namespace DataBase
         /// <summary>
         /// Shared list of connection buffers.
         /// </summary>
-        internal static List<ConnectionBuffer> __conBuffer = null;
+        internal static List<ConnectionBuffer> __conBuffer = new List<ConnectionBuffer>();
+        /// <summary>
+        /// Protected value for the number of connection buffer references this instance holds.
+        /// </summary>
+        protected uint iReferences = 0;
 
         /// <summary>
         /// Common constructor to instantiate critical components of the common object instance.
@@ -96,10 +100,11 @@ namespace DataBase
         {
             try
             {
-                // Disconnect acts on the connection buffer, which may be shared with other
-                // instances when DBProvider.Singleton is set. Any failure is swallowed, because an
-                // exception thrown from a finalizer would end the process.
-                Disconnect();
+                // Releases only the references this instance still holds on the connection buffer,
+                // which may be shared with other instances when DBProvider.Singleton is set. Any
+                // failure is swallowed, because an exception thrown from a finalizer would end the
+                // process.
+                while (iReferences > 0) Disconnect();
             }
             catch
             {
@@ -164,6 +169,7 @@ namespace DataBase
         /// <exception cref="DBConnectException">An explicit exception type to determine an issue with the connection itself.</exception>
         public void Connect()
         {
+            iReferences++;
             cbBuffer.Connect();
         }
 
@@ -172,6 +178,7 @@ namespace DataBase
         /// </summary>
         public void Disconnect()
         {
+            if (iReferences > 0) iReferences--;
             cbBuffer.Disconnect();
         }
 
@@ -585,19 +592,24 @@ namespace DataBase
             // @id. A caller parameter that already uses the same name collides with it.
             string Prefix = "pk_search_";
             Parameters.Add("@" + Prefix + Key, value);
-            IDataReader r;
+            IDataReader r = null;
             this.CommandText = "SELECT count(*) FROM " + Table + " WHERE " + Key + " = @" + Prefix + Key;
-            r = ExecuteReader();
-            if (r.Read())
+            try
             {
-                // GetInt32 assumes the provider returns count(*) as a 32-bit integer. A provider
-                // that returns a 64-bit count makes this call fail.
-                iCount = r.GetInt32(0);
+                r = ExecuteReader();
+                if (r.Read())
+                {
+                    // Converted, as a provider may return count(*) as a 64-bit integer.
+                    iCount = Convert.ToInt32(r.GetValue(0));
+                }
             }
-            r.Close();
-            // If an earlier call throws, the parameter is not removed and the reader is not
-            // closed, so later commands still carry it.
-            Parameters.RemoveAt("@" + Prefix + Key);
+            finally
+            {
+                // Even after a failure the reader is closed and later commands do not carry the
+                // temporary parameter.
+                if (r != null) r.Close();
+                Parameters.RemoveAt("@" + Prefix + Key);
+            }
             return iCount;
         }
 
@@ -854,8 +866,8 @@ namespace DataBase
                 if (param.Direction == ParameterDirection.ReturnValue)
                 {
                     sbRetVal.Append(x == 0 ? param.ParameterName + " " : ", " + param.ParameterName + " ");
+                    x++;
                 }
-                x++;
             }
 
             // Here the command buffer holds the procedure name, not SQL text.
@@ -903,25 +915,30 @@ namespace DataBase
         {
             if (DBProvider.Singleton)
             {
-                // Buffers are reused across instances. One is picked by matching the server name,
-                // or by a matching type where either host string contains the other.
-                foreach (ConnectionBuffer cb in ConBuffer)
+                // The lock keeps the search and the add together when instances connect on
+                // several threads.
+                lock (ConBuffer)
                 {
-                    // && binds tighter than ||, so the condition is (name match) OR (type match
-                    // AND host overlap). Host matching is by substring, so "db1" also matches
-                    // "db10".
-                    if (!string.IsNullOrEmpty(cb.Server) && cb.Server == Config.Server || cb.Type == Config.Type && (cb.Host.IndexOf(Config.Host) > -1 || Config.Host.IndexOf(cb.Host) > -1))
+                    // Buffers are reused across instances. One is picked by matching the server name,
+                    // or by a matching type where either host string contains the other.
+                    foreach (ConnectionBuffer cb in ConBuffer)
                     {
-                        cbBuffer = cb;
-                        break;
+                        // && binds tighter than ||, so the condition is (name match) OR (type match
+                        // AND host overlap). Host matching is by substring, so "db1" also matches
+                        // "db10".
+                        if (!string.IsNullOrEmpty(cb.Server) && cb.Server == Config.Server || cb.Type == Config.Type && (cb.Host.IndexOf(Config.Host) > -1 || Config.Host.IndexOf(cb.Host) > -1))
+                        {
+                            cbBuffer = cb;
+                            break;
+                        }
                     }
-                }
-                // Assumes cbBuffer is still null, which holds only on the first Connect of this
-                // instance.
-                if (cbBuffer == null)
-                {
-                    cbBuffer = CreateBuffer(Config);
-                    ConBuffer.Add(cbBuffer);
+                    // Assumes cbBuffer is still null, which holds only on the first Connect of this
+                    // instance.
+                    if (cbBuffer == null)
+                    {
+                        cbBuffer = CreateBuffer(Config);
+                        ConBuffer.Add(cbBuffer);
+                    }
                 }
             }
             else
@@ -929,7 +946,7 @@ namespace DataBase
                 cbBuffer = CreateBuffer(Config);
             }
             bAutoDiscoverUpdateKeys = DBProvider.AutoDiscoverSearchKeys;
-            cbBuffer.Connect();
+            Connect();
         }
 
         /// <summary>
@@ -964,11 +981,12 @@ namespace DataBase
         {
             foreach (IDbDataParameter idbdpCur in cbBuffer.Command.Parameters)
             {
-                // Removing an item from the collection while enumerating it may throw.
-                // Value.Equals throws when the stored value is null.
-                if (idbdpCur.ParameterName == sParameterPrefix + Param.ParameterName.Substring(1) && idbdpCur.Value.Equals(Param.Value))
+                // Stops at the first match, as the enumeration may not go on past a removal. The
+                // static Equals also compares null values.
+                if (idbdpCur.ParameterName == sParameterPrefix + Param.ParameterName.Substring(1) && object.Equals(idbdpCur.Value, Param.Value))
                 {
                     cbBuffer.Command.Parameters.Remove(idbdpCur);
+                    break;
                 }
             }
         }
@@ -1075,7 +1093,7 @@ namespace DataBase
         {
             get
             {
-                // Created lazily with no locking, so concurrent first access can create two lists.
+                // Created with the class, so threads that connect at once share one list.
                 if (__conBuffer == null) __conBuffer = new List<ConnectionBuffer>();
                 return __conBuffer;
             }

@@ -20,7 +20,7 @@ namespace DataBase
         /// </summary>
         private string sUsername = "";
         /// <summary>
-        /// Protected variable to contain the password used in the attempted connection.
+        /// Protected variable to contain a mask of the password used in the attempted connection.
         /// </summary>
         private string sPassword = "";
 
@@ -90,8 +90,8 @@ namespace DataBase
         /// </summary>
         internal void SetPassword(string Password)
         {
-            // Holds the credential in plain text for as long as the exception object lives.
-            sPassword = Password;
+            // Only a mask is kept, so the credential does not live on in the exception.
+            sPassword = string.IsNullOrEmpty(Password) ? "" : "********";
         }
 
         /// <summary>
@@ -128,14 +128,13 @@ namespace DataBase
         }
 
         /// <summary>
-        /// Property containing the password of the attempted database connection.
+        /// Property containing a mask of the password of the attempted database connection, empty
+        /// when none was given.
         /// </summary>
         public string Password
         {
             get
             {
-                // Whatever was passed to SetPassword is returned exactly as given, so anything
-                // that logs or displays the exception also exposes this value.
                 return sPassword;
             }
         }

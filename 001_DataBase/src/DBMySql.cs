@@ -138,16 +138,21 @@ namespace DataBase
       // This overwrites the shared command text, so any statement the caller had prepared on this
       // command is lost.
       cbBuffer.Command.CommandText = "SELECT LAST_INSERT_ID()";
-      try { IDReader = (Yahoo.MySqlDataReader)cbBuffer.Command.ExecuteReader(); }
-      catch( System.Exception ex ) { throw GetSpecificException( ex ); }
-      // LAST_INSERT_ID() is per connection, so this must run on the same connection and right
-      // after the statement that set it. The result stays 0 if no row comes back.
-      if( IDReader.Read() ) lastID = IDReader.GetUInt64( 0 );
-      // If ExecuteReader throws, the original command type is never restored, because the restore
-      // below is skipped.
-      IDReader.Close();
+      try
+        {
+        try { IDReader = (Yahoo.MySqlDataReader)cbBuffer.Command.ExecuteReader(); }
+        catch( System.Exception ex ) { throw GetSpecificException( ex ); }
+        // LAST_INSERT_ID() is per connection, so this must run on the same connection and right
+        // after the statement that set it. The result stays 0 if no row comes back.
+        if( IDReader.Read() ) lastID = IDReader.GetUInt64( 0 );
+        }
+      finally
+        {
+        // Also after a failure, so the connection is free and the command type is restored.
+        if( IDReader != null ) IDReader.Close();
 
-      cbBuffer.Command.CommandType = curCommandType;
+        cbBuffer.Command.CommandType = curCommandType;
+        }
       return lastID;
       }
 

@@ -89,7 +89,7 @@ namespace DataBase
       cbBuffer.Command.CommandText = "SELECT @@IDENTITY";
       object value = null;
       try { value = cbBuffer.Command.ExecuteScalar(); }
-      catch( System.Exception ex ) { throw GetSpecificException( ex ); }
+      catch( System.Exception ex ) { cbBuffer.Command.CommandType = curCommandType; throw GetSpecificException( ex ); }
       // A NULL result, meaning no identity was produced, leaves 0 as the returned value.
       if( value != System.DBNull.Value )
         lastID = Convert.ToUInt64( value );
