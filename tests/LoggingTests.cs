@@ -162,6 +162,8 @@ public class LoggingTests
         a.AddChild("file", dir + "\\one.log");
         b.AddChild("FILE", dir + "\\one.log");
         Assert.Same(a.Children[0], b.Children[0]);
+        b.AddChild("file", dir + "\\one.log");
+        Assert.Single(b.Children);
 
         a.AddChild("file", dir + "\\two.log");
         a.AddChild("xml", "x.xml");
@@ -175,5 +177,11 @@ public class LoggingTests
 
         Assert.Throws<ArgumentOutOfRangeException>(() => a.AddChild("sms", "x"));
         Assert.Throws<ArgumentOutOfRangeException>(() => a.RemoveChild("sms"));
+        Thread other = new Thread(() => a.AddChild("xml", "y.xml")) { IsBackground = true };
+        other.Start();
+        Assert.True(other.Join(5000));
+
+        // Without a configuration of its own, a composite still makes email and event children.
+        new CompositeLogger("L5").AddChild("email", "ops@mail.example");
     }
 }

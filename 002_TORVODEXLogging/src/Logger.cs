@@ -331,9 +331,10 @@ namespace TORVODEX.Logging
                 {
                     if (sSmtpServer != "")
                     {
-                        SmtpClient objMail = new SmtpClient(sSmtpServer);
-
-                        objMail.Send(Message);
+                        using (SmtpClient objMail = new SmtpClient(sSmtpServer))
+                        {
+                            objMail.Send(Message);
+                        }
                     }
                 }
                 catch
@@ -342,6 +343,7 @@ namespace TORVODEX.Logging
                 }
             }
 
+            Message.Dispose();
             Message = null;
 
         }
@@ -372,9 +374,9 @@ namespace TORVODEX.Logging
         /// <summary>
         /// Static, so one list is shared by every CompositeLogger in the AppDomain. It holds every
         /// child ever added, and AppendLogger looks for an existing equal logger there before
-        /// adding a new one.
+        /// adding a new one, under a lock on the list.
         /// </summary>
-        static protected LogCollection LogList = null;
+        static protected LogCollection LogList = new LogCollection();
         /// <summary>
         /// Per-instance list of the children this composite actually writes to. Entries may be
         /// shared with other composites through LogList.
@@ -392,7 +394,7 @@ namespace TORVODEX.Logging
         /// Operator new - create an instance of the composite logger.
         /// </summary>
         /// <param name="LogIdent">The value to use to identify entries to the log.</param>
-        public CompositeLogger(string LogIdent) : base("", LogIdent) { InitalizeList(); }
+        public CompositeLogger(string LogIdent) : base("", LogIdent, new SortedList()) { InitalizeList(); }
 
         /// <summary>
         /// Operator new - create an instance of the composite logger.
@@ -662,27 +664,31 @@ namespace TORVODEX.Logging
                     throw new ArgumentOutOfRangeException("LogType");
             }
 
-                // The shared LogList and this instance's list are updated under this instance's
-                // mutex only. Other CompositeLogger instances use their own mutexes.
+                // This instance's list is updated under this instance's mutex, and the shared
+                // LogList under a lock on it, which every CompositeLogger instance takes.
                 mWait.WaitOne();
-                // Contains uses the overridden Equals (type, name and identity). A second request
-                // for the same log therefore reuses the existing instance instead of registering
-                // the new one.
-                if (!LogList.Contains(objLogger))
+                lock (LogList)
                 {
-                    LogList.Add(objLogger);
-                    InternalLogList.Add(objLogger);
-                }
-                else
-                {
-                    // Finds the existing equal instance so this composite writes through the same
-                    // object, for example the same FileStream, as the others.
-                    foreach (Logger lg in LogList)
+                    // Contains uses the overridden Equals (type, name and identity). A second request
+                    // for the same log therefore reuses the existing instance instead of registering
+                    // the new one.
+                    if (!LogList.Contains(objLogger))
                     {
-                        if (objLogger.Equals(lg))
+                        LogList.Add(objLogger);
+                        InternalLogList.Add(objLogger);
+                    }
+                    else
+                    {
+                        // Finds the existing equal instance so this composite writes through the same
+                        // object, for example the same FileStream, as the others. A composite that
+                        // already has it does not add it twice.
+                        foreach (Logger lg in LogList)
                         {
-                            InternalLogList.Add(lg);
-                            break;
+                            if (objLogger.Equals(lg))
+                            {
+                                if (!InternalLogList.Contains(lg)) InternalLogList.Add(lg);
+                                break;
+                            }
                         }
                     }
                 }
@@ -699,11 +705,11 @@ namespace TORVODEX.Logging
         {
             Type TypeToRemove = null;
 
-            mWait.WaitOne();
-
             // LogType must be one of the names in GetLoggerTypeFromString. Otherwise that call
-            // throws while the mutex is held.
+            // throws, before the mutex is taken.
             TypeToRemove = GetLoggerTypeFromString(LogType);
+
+            mWait.WaitOne();
 
             // Iterates backwards so removing an entry does not shift the entries still to be
             // visited.
@@ -734,8 +740,7 @@ namespace TORVODEX.Logging
         /// </summary>
         protected void InitalizeList()
         {
-            // The shared list is created by the first composite constructed and then kept for all
-            // later ones.
+            // The shared list is created with the class and kept for every composite.
             if (LogList == null)
             {
                 LogList = new LogCollection();
