@@ -6,7 +6,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 
-using Yahoo = MySql.Data.MySqlClient;
+using MySql.Data.MySqlClient;
 
 #endregion
 
@@ -17,8 +17,6 @@ namespace DataBase
   /// </summary>
   public class DBMySql : DBCommon
   {
-    private Yahoo.MySqlCommandBuilder cbBuilder = null;
-
     public DBMySql() { sParameterPrefix = "?"; }
 
     /// <summary>Returns a schema built to a table</summary>
@@ -43,7 +41,7 @@ namespace DataBase
       // identifier.
       cbBuffer.Adapter.SelectCommand.CommandText = "SELECT * FROM " + Table + " LIMIT 1";
 
-      try { ((Yahoo.MySqlDataAdapter)cbBuffer.Adapter).FillSchema( tableSchema, SchemaType.Source, Table ); }
+      try { ((MySqlDataAdapter)cbBuffer.Adapter).FillSchema( tableSchema, SchemaType.Source, Table ); }
       catch( System.Exception ex ) { throw GetSpecificException( ex ); }
 
       // The DataSet holds only the table added above, so index 0 is the table named by Table.
@@ -134,13 +132,13 @@ namespace DataBase
         }
 
       ulong lastID = (ulong)0;
-      Yahoo.MySqlDataReader IDReader = null;
+      MySqlDataReader IDReader = null;
       // This overwrites the shared command text, so any statement the caller had prepared on this
       // command is lost.
       cbBuffer.Command.CommandText = "SELECT LAST_INSERT_ID()";
       try
         {
-        try { IDReader = (Yahoo.MySqlDataReader)cbBuffer.Command.ExecuteReader(); }
+        try { IDReader = (MySqlDataReader)cbBuffer.Command.ExecuteReader(); }
         catch( System.Exception ex ) { throw GetSpecificException( ex ); }
         // LAST_INSERT_ID() is per connection, so this must run on the same connection and right
         // after the statement that set it. The result stays 0 if no row comes back.
@@ -186,11 +184,11 @@ namespace DataBase
       var dbEx = base.GetSpecificException( Ex );
 
       // Capture the error code from the exception
-      if( Ex is Yahoo.MySqlException )
+      if( Ex is MySqlException )
         {
         // MySQL server error numbers are mapped to the common DBError kinds. Any number not listed
         // here maps to Unknown.
-        switch( ((Yahoo.MySqlException)Ex).Number )
+        switch( ((MySqlException)Ex).Number )
           {
           case 1062: dbEx.SetError( DBError.DuplicateKeyEntry ); break;
           case 1061: dbEx.SetError( DBError.DuplicateKeyName ); break;
@@ -248,10 +246,10 @@ namespace DataBase
 
     /// <summary>Translates a column type from a DataBase.DBColumnDataType type to a DBMS specific type, then back</summary>
     /// <param name="Param">The parameter to use to find the type set</param>
-    protected Yahoo.MySqlDbType GetHelperType( DBParameter Param )
+    protected MySqlDbType GetHelperType( DBParameter Param )
       {
       // VarChar is the result for any DBDataType not listed below.
-      var type = Yahoo.MySqlDbType.VarChar;
+      var type = MySqlDbType.VarChar;
       switch( Param.DBDataType )
         {
         case DBDataType.AnsiString:
@@ -260,35 +258,35 @@ namespace DataBase
         case DBDataType.String:
         case DBDataType.StringFixedLength:
         // All string-like kinds, Xml included, are sent as VarString.
-        case DBDataType.VarString: type = Yahoo.MySqlDbType.VarString; break;
-        case DBDataType.Binary: type = Yahoo.MySqlDbType.Blob; break;
-        case DBDataType.Boolean: type = Yahoo.MySqlDbType.Bit; break;
-        case DBDataType.Byte: type = Yahoo.MySqlDbType.Byte; break;
-        case DBDataType.Date: type = Yahoo.MySqlDbType.Date; break;
-        case DBDataType.DateTime: type = Yahoo.MySqlDbType.DateTime; break;
-        case DBDataType.Decimal: type = Yahoo.MySqlDbType.Decimal; break;
-        case DBDataType.Double: type = Yahoo.MySqlDbType.Double; break;
-        case DBDataType.Enum: type = Yahoo.MySqlDbType.Enum; break;
-        case DBDataType.Float: type = Yahoo.MySqlDbType.Float; break;
-        case DBDataType.Geometry: type = Yahoo.MySqlDbType.Geometry; break;
-        case DBDataType.Int16: type = Yahoo.MySqlDbType.Int16; break;
-        case DBDataType.Int24: type = Yahoo.MySqlDbType.Int24; break;
-        case DBDataType.Int32: type = Yahoo.MySqlDbType.Int32; break;
-        case DBDataType.Int64: type = Yahoo.MySqlDbType.Int64; break;
-        case DBDataType.LongBinary: type = Yahoo.MySqlDbType.LongBlob; break;
-        case DBDataType.MediumBinary: type = Yahoo.MySqlDbType.MediumBlob; break;
-        case DBDataType.NewDecimal: type = Yahoo.MySqlDbType.NewDecimal; break;
-        case DBDataType.Set: type = Yahoo.MySqlDbType.Set; break;
-        case DBDataType.Time: type = Yahoo.MySqlDbType.Time; break;
-        case DBDataType.TimeStamp: type = Yahoo.MySqlDbType.Timestamp; break;
-        case DBDataType.TinyBinary: type = Yahoo.MySqlDbType.TinyBlob; break;
-        case DBDataType.UByte: type = Yahoo.MySqlDbType.UByte; break;
-        case DBDataType.UInt16: type = Yahoo.MySqlDbType.UInt16; break;
-        case DBDataType.UInt24: type = Yahoo.MySqlDbType.UInt24; break;
-        case DBDataType.UInt32: type = Yahoo.MySqlDbType.UInt32; break;
-        case DBDataType.UInt64: type = Yahoo.MySqlDbType.UInt64; break;
-        case DBDataType.VarChar: type = Yahoo.MySqlDbType.VarChar; break;
-        case DBDataType.Year: type = Yahoo.MySqlDbType.Year; break;
+        case DBDataType.VarString: type = MySqlDbType.VarString; break;
+        case DBDataType.Binary: type = MySqlDbType.Blob; break;
+        case DBDataType.Boolean: type = MySqlDbType.Bit; break;
+        case DBDataType.Byte: type = MySqlDbType.Byte; break;
+        case DBDataType.Date: type = MySqlDbType.Date; break;
+        case DBDataType.DateTime: type = MySqlDbType.DateTime; break;
+        case DBDataType.Decimal: type = MySqlDbType.Decimal; break;
+        case DBDataType.Double: type = MySqlDbType.Double; break;
+        case DBDataType.Enum: type = MySqlDbType.Enum; break;
+        case DBDataType.Float: type = MySqlDbType.Float; break;
+        case DBDataType.Geometry: type = MySqlDbType.Geometry; break;
+        case DBDataType.Int16: type = MySqlDbType.Int16; break;
+        case DBDataType.Int24: type = MySqlDbType.Int24; break;
+        case DBDataType.Int32: type = MySqlDbType.Int32; break;
+        case DBDataType.Int64: type = MySqlDbType.Int64; break;
+        case DBDataType.LongBinary: type = MySqlDbType.LongBlob; break;
+        case DBDataType.MediumBinary: type = MySqlDbType.MediumBlob; break;
+        case DBDataType.NewDecimal: type = MySqlDbType.NewDecimal; break;
+        case DBDataType.Set: type = MySqlDbType.Set; break;
+        case DBDataType.Time: type = MySqlDbType.Time; break;
+        case DBDataType.TimeStamp: type = MySqlDbType.Timestamp; break;
+        case DBDataType.TinyBinary: type = MySqlDbType.TinyBlob; break;
+        case DBDataType.UByte: type = MySqlDbType.UByte; break;
+        case DBDataType.UInt16: type = MySqlDbType.UInt16; break;
+        case DBDataType.UInt24: type = MySqlDbType.UInt24; break;
+        case DBDataType.UInt32: type = MySqlDbType.UInt32; break;
+        case DBDataType.UInt64: type = MySqlDbType.UInt64; break;
+        case DBDataType.VarChar: type = MySqlDbType.VarChar; break;
+        case DBDataType.Year: type = MySqlDbType.Year; break;
         }
 
       return type;
@@ -301,7 +299,7 @@ namespace DataBase
     /// <param name="CommandType">The command type (insert, update, etc.)</param>
     protected override void SetCommand( string CommandType )
       {
-      var cbBuilder = (Yahoo.MySqlCommandBuilder)cbBuffer.Builder;
+      var cbBuilder = (MySqlCommandBuilder)cbBuffer.Builder;
       // The builder generates insert, update and delete commands from the adapter's current
       // SelectCommand, so a select must have been set first.
       switch( CommandType.ToLower() )
@@ -327,16 +325,16 @@ namespace DataBase
       // ignored for the connection.
       if( !String.IsNullOrEmpty( Config.ConnectionString ) )
         {
-        cbBuffer.Connection = new Yahoo.MySqlConnection( Config.ConnectionString );
+        cbBuffer.Connection = new MySqlConnection( Config.ConnectionString );
         }
       else
-        cbBuffer.Connection = new Yahoo.MySqlConnection( GetConnectionString( Config.Type, Config.Server, Config.Host, Config.DefaultDatabase, Config.Username, Config.Password ) );
+        cbBuffer.Connection = new MySqlConnection( GetConnectionString( Config.Type, Config.Server, Config.Host, Config.DefaultDatabase, Config.Username, Config.Password ) );
 
-      cbBuffer.Command = new Yahoo.MySqlCommand();
-      cbBuffer.Adapter = new Yahoo.MySqlDataAdapter();
-      cbBuffer.Builder = new Yahoo.MySqlCommandBuilder();
+      cbBuffer.Command = new MySqlCommand();
+      cbBuffer.Adapter = new MySqlDataAdapter();
+      cbBuffer.Builder = new MySqlCommandBuilder();
 
-      ((Yahoo.MySqlCommandBuilder)cbBuffer.Builder).DataAdapter = (Yahoo.MySqlDataAdapter)cbBuffer.Adapter;
+      ((MySqlCommandBuilder)cbBuffer.Builder).DataAdapter = (MySqlDataAdapter)cbBuffer.Adapter;
 
       cbBuffer.Command.Connection = cbBuffer.Connection;
       // All four adapter commands start out as the same shared command object. SetCommand later
@@ -383,15 +381,15 @@ namespace DataBase
       base.UpdateParameter( Name, Key, Value );
 
       // Get a reference to the parameter object
-      Yahoo.MySqlParameter param = null;
+      MySqlParameter param = null;
       // The command's parameter is looked up under the "?" prefix that replaced the caller's first
       // character. An unknown name returns quietly after the base update.
-      if( Parameters.Contains( Name ) ) param = ((Yahoo.MySqlParameterCollection)cbBuffer.Command.Parameters)[sParameterPrefix + Name.Substring( 1 )];
+      if( Parameters.Contains( Name ) ) param = ((MySqlParameterCollection)cbBuffer.Command.Parameters)[sParameterPrefix + Name.Substring( 1 )];
       else return;
 
       switch( Key.ToLower() )
         {
-        case "mysqldbtype": param.MySqlDbType = (Yahoo.MySqlDbType)Value; break;
+        case "mysqldbtype": param.MySqlDbType = (MySqlDbType)Value; break;
         case "isnullable": param.IsNullable = (bool)Value; break;
         case "dbdatatype": param.MySqlDbType = GetHelperType( Parameters[Name] ); break;
         // Accepted but deliberately has no effect here.
