@@ -85,7 +85,7 @@ namespace DataBase
         throw new DBException( "Table [" + Table + "] or Column [" + Column + "] was not found" );
 
       var row = dtRecords.Rows[0];
-      type = ((string)row["Type"]);
+      type = (string)row["Type"];
       // Only the all-lower and all-upper prefixes are recognised, so a mixed-case type such as
       // "Enum(" falls through to the "not a recognized enumeration" error.
       if( type.StartsWith( "enum" ) || type.StartsWith( "ENUM" ) || type.StartsWith( "set" ) || type.StartsWith( "SET" ) )
@@ -131,7 +131,7 @@ namespace DataBase
         cbBuffer.Command.CommandType = CommandType.Text;
         }
 
-      ulong lastID = (ulong)0;
+      ulong lastID = 0;
       MySqlDataReader IDReader = null;
       // This overwrites the shared command text, so any statement the caller had prepared on this
       // command is lost.
@@ -188,17 +188,17 @@ namespace DataBase
         {
         // MySQL server error numbers are mapped to the common DBError kinds. Any number not listed
         // here maps to Unknown.
-        switch( ((MySqlException)Ex).Number )
+        switch( (MySqlErrorCode)((MySqlException)Ex).Number )
           {
-          case 1062: dbEx.SetError( DBError.DuplicateKeyEntry ); break;
-          case 1061: dbEx.SetError( DBError.DuplicateKeyName ); break;
-          case 1022: dbEx.SetError( DBError.DuplicateKeyName ); break;
-          case 1032: dbEx.SetError( DBError.KeyNotFound ); break;
-          case 1130: dbEx.SetError( DBError.HostNotPrivileged ); break;
-          case 1153: dbEx.SetError( DBError.PacketSize ); break;
-          case 1133: dbEx.SetError( DBError.PasswordNoMatch ); break;
-          case 1132: dbEx.SetError( DBError.PasswordNotAllowed ); break;
-          case 1131: dbEx.SetError( DBError.Unknown ); break;
+          case MySqlErrorCode.DuplicateKeyEntry: dbEx.SetError( DBError.DuplicateKeyEntry ); break;
+          case MySqlErrorCode.DuplicateKeyName: dbEx.SetError( DBError.DuplicateKeyName ); break;
+          case MySqlErrorCode.DuplicateKey: dbEx.SetError( DBError.DuplicateKeyName ); break;
+          case MySqlErrorCode.KeyNotFound: dbEx.SetError( DBError.KeyNotFound ); break;
+          case MySqlErrorCode.HostNotPrivileged: dbEx.SetError( DBError.HostNotPrivileged ); break;
+          case MySqlErrorCode.PacketTooLarge: dbEx.SetError( DBError.PacketSize ); break;
+          case MySqlErrorCode.PasswordNoMatch: dbEx.SetError( DBError.PasswordNoMatch ); break;
+          case MySqlErrorCode.PasswordNotAllowed: dbEx.SetError( DBError.PasswordNotAllowed ); break;
+          case MySqlErrorCode.AnonymousUser: dbEx.SetError( DBError.Unknown ); break;
           default: dbEx.SetError( DBError.Unknown ); break;
           }
         }
@@ -244,7 +244,7 @@ namespace DataBase
       cbBuffer.Command.CommandText = CommandText;
       }
 
-    /// <summary>Translates a column type from a DataBase.DBColumnDataType type to a DBMS specific type, then back</summary>
+    /// <summary>Translates a column type from a DataBase.DBDataType value to the MySQL specific type</summary>
     /// <param name="Param">The parameter to use to find the type set</param>
     protected MySqlDbType GetHelperType( DBParameter Param )
       {
