@@ -140,12 +140,8 @@ namespace TORVODEX.Logging
             // Builds "<long date> <long time> [<tag>] <identity> <message>". Level must be a
             // single bucket, because GetLogLevelString throws for combined flags such as
             // LogWarning|LogCritical.
-            string Append = "";
-
-            Append = DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString()
+            return DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString()
                 + " [" + GetLogLevelString(Level) + "] " + sLogIdentity + " " + sMessage;
-
-            return Append;
         }
 
         /// <summary>
@@ -458,7 +454,7 @@ namespace TORVODEX.Logging
         {
             // The single-bucket values. Anything else passed in is treated as a combination of
             // flags.
-            LogBucket[] Combos = { LogBucket.LogInfo, LogBucket.LogDebug, LogBucket.LogWarning, LogBucket.LogCritical };
+            LogBucket[] SingleBuckets = { LogBucket.LogInfo, LogBucket.LogDebug, LogBucket.LogWarning, LogBucket.LogCritical };
 
             mWait.WaitOne();
 
@@ -467,13 +463,13 @@ namespace TORVODEX.Logging
                 // Single bucket: severity filtering applies. For example, a message at LogWarning
                 // (8) reaches children at Info (2), Debug (4) and Warning (8), but not a child at
                 // Critical (16).
-                if (Array.IndexOf(Combos, Level) >= 0) // means it's a single bucket
+                if (Array.IndexOf(SingleBuckets, Level) >= 0) // means it's a single bucket
                 {
                     foreach (Logger lg1 in InternalLogList)
                     {
                         // Each child is passed the original single bucket, so FormatMessage can
                         // tag it.
-                        if ((int)lg1.Level <= (int)Level)
+                        if (lg1.Level <= Level)
                         {
                             lg1.Log(Message, Level);
                         }
@@ -547,7 +543,7 @@ namespace TORVODEX.Logging
                 // Uses the composite's own Level as the message bucket. If that Level is a
                 // combination of flags, each child's FormatMessage throws, and the error is
                 // swallowed per child below.
-                if ((int)lg.Level <= (int)iLevel)
+                if (lg.Level <= iLevel)
                 {
                     try
                     {
